@@ -118,9 +118,9 @@ namespace E7_25
 		public void RemoveCursor(float remove)
 		{
 			Remove = remove;
-			// MaxX is nonzero only after setNorm, so the raw cursor position is divided by the
-			// largest absolute X to match the normalized axis; Width clamps it afterwards.
-			if (MaxX > 1) Remove /= MaxX;
+			// MaxX is nonzero only after setNorm, so the raw cursor position is scaled as setNorm
+			// scales X (X * Width / MaxX) to match the normalized axis; Width clamps it afterwards.
+			if (MaxX > 1) Remove = Remove * Width / MaxX;
 			if (Remove < 0) Remove = 0;
 			if (Remove >= Width) Remove = Width;
 			this.DrawGraph();

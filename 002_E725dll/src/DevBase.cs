@@ -220,7 +220,7 @@ namespace E725dll
 				}
 			}
 			if (Ports.Count > 0)
-				CurrentDevice.PortName = ((SerialPort)Ports[0]).PortName; /*При сканировании по умолчанию выбирается первое порт*/
+				CurrentDevice.PortName = (string)DevList[0]; /*При сканировании по умолчанию выбирается первое порт*/
 			else
 				CurrentDevice.PortName = "null";
 			

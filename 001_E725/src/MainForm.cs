@@ -129,10 +129,12 @@ namespace E7_25
 				graphPar = par.SelectedIndex == 0 ? "R, Ом" : "C, пФ";
 				graphic.InitGraph(graphData, n, (long)fmin.Value, (long)fmax.Value);
 				graphic.setNorm();
-				graphic.DrawGraph();
-				cursor.Value = 0;
 				cursor.Maximum = n - 1;
-				MoveCursor();
+				//указатель на первую точку, RemoveCursor рисует график
+				if (cursor.Value > 0)
+					cursor.Value = 0;
+				else
+					MoveCursor();
 			});
 		}
 

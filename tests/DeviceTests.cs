@@ -111,26 +111,37 @@ namespace E725.Tests
 			float[] log = dev.GetGraphResult();
 			Assert.Equal(new double[] { 100, 316, 1000, 3162, 10000 }, new[] { log[0], log[2], log[4], log[6], log[8] }.Select(v => Math.Round(v)));
 			Assert.InRange(log[5], 353000, 353600);
+			// больше 100 точек: в результат входят первые 100
+			dev.InitGraph(10000, 100, 150, 0, 0);
+			Assert.InRange(dev.GetGraphResult()[198], 6677, 6678);
 		}
 
 		[Fact]
 		public void AutoDetectionReportsPortsComingAndGoing()
 		{
-			DevBase dev = Scanned();
+			DevBase dev = new DevBase();
 			ManualResetEvent found = new ManualResetEvent(false), gone = new ManualResetEvent(false);
 			string message = null;
 			dev.NewUnknownDeviceDetected += m => found.Set();
 			dev.DeviceDisconnected += m => { message = m; gone.Set(); };
+			// до сканирования все порты новые
 			dev.AutoDetection = true;
+			Assert.True(found.WaitOne(5000));
+			// порт, который не открывается, после порта прибора
+			Process.Start("ln", "-sf gone /dev/ttyUSB727").WaitForExit();
+			Assert.True(dev.ScanDev());
+			found.Reset();
 			Process line = Process.Start("socat", "pty,link=/dev/ttyUSB726,raw,echo=0,ignoreeof \"EXEC:mono " + Stubs + "/E725Sim.exe\"");
 			try
 			{
 				Assert.True(found.WaitOne(5000));
 				Assert.True(dev.ScanDev());
 				Assert.Contains("/dev/ttyUSB726", dev.getDevList.ToArray());
+				Assert.DoesNotContain("null", dev.getDevList.ToArray());
 			}
 			finally
 			{
+				File.Delete("/dev/ttyUSB727");
 				Process.Start("kill", line.Id.ToString()).WaitForExit();
 			}
 			Assert.True(gone.WaitOne(5000));

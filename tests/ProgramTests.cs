@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Windows.Forms;
 using E7_25;
 using Xunit;
@@ -24,7 +25,7 @@ namespace E725.Tests
 			Assert.Equal(1 / (2 * Math.PI * 1000 * 0.00866), m.Lp, 3);
 			Assert.Equal(200, m.Rp, 3);
 			Assert.Equal(-1.732, m.Q, 3);
-			Assert.Equal(0.577, m.D, 3);
+			Assert.Equal(-0.577, m.D, 3);
 			Assert.Equal(-60, m.Phi, 4);
 			Assert.Equal(m.Rs + "+j" + m.Xs, m.Z);
 			Assert.Equal(m.Gp + "+j" + m.Bp, m.Y);
@@ -40,6 +41,11 @@ namespace E725.Tests
 			Assert.Equal(55, g.Remove);
 			g.RemoveCursor(800);
 			Assert.Equal(g.Width, g.Remove);
+			// дробные максимумы ложатся на концы осей
+			g.InitGraph(new float[] { 1, 0.5f, 2.5f, 2.7f }, 2, 1, 2);
+			g.setNorm();
+			float[] data = (float[])typeof(Graphic).GetField("Data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g);
+			Assert.Equal(new double[] { g.Width, g.Hight }, new double[] { data[2], Math.Round(data[3], 3) });
 		}
 
 		[Fact]

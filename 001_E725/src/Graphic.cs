@@ -25,7 +25,7 @@ namespace E7_25
 		//Частоты
 		private long Fmin,Fmax;
 		//Максимальное значение по X
-		private int MaxX;
+		private float MaxX;
 		//Флаг прорисовки
 		private bool EnableDraw;
 		//Смещение указателя
@@ -112,6 +112,8 @@ namespace E7_25
 				// Each label is shifted left about 3 pixels per character.
 				gr.DrawString(fmin, serifFont, fontBrush, (float)PosX-3-fmin.Length*3,(float)PosY+3); 
 				gr.DrawString(fmax, serifFont, fontBrush, (float)(int)(PosX+Width*Scale-6-fmax.Length*3), (float)PosY+3);
+				serifFont.Dispose();
+				fontBrush.Dispose();
 			}
 		}
 		//обработка указателя
@@ -134,11 +136,11 @@ namespace E7_25
 				for (int i = 0; i < NumPoint; i++)
 				{
 					// MaxX is never reset here and is only zeroed by InitGraph, so a second call
-					// keeps the old maximum. Values are truncated to int, so 2.7 counts as 2.
-					if (System.Math.Abs(Data[2*i]) >= MaxX) MaxX = System.Math.Abs((int)Data[2*i]);
+					// keeps the old maximum.
+					if (System.Math.Abs(Data[2*i]) >= MaxX) MaxX = System.Math.Abs(Data[2*i]);
 					// Data[2*(i+1)-1] is Data[2*i+1], the Y value of point i; X and Y are stored
 					// interleaved.
-					if (System.Math.Abs(Data[2*(i+1)-1]) >= Dmax) Dmax = System.Math.Abs((int)Data[2*(i+1)-1]);
+					if (System.Math.Abs(Data[2*(i+1)-1]) >= Dmax) Dmax = System.Math.Abs(Data[2*(i+1)-1]);
 				}
 				//Нормировка
 				for (int i = 0; i < NumPoint; i++)

@@ -158,7 +158,7 @@ namespace E7_25
         {
             get
             {
-                return Rs / Xs;
+                return (-1 * Rs / Xs);
             }
         }
           //Фаза через уголь Phi.

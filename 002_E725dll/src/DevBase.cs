@@ -99,7 +99,7 @@ namespace E725dll
 
 		// переменные для автообнаружения
 		private Thread backgroundThread;
-		private string[] ports;
+		private string[] ports = new string[0];
 		private bool AutoDetectRun;
 		#endregion
 		#region Properties
@@ -232,6 +232,7 @@ namespace E725dll
 		/// </summary>
 		public string GetDevName()
 		{
+			sRBuf = null;
 			try
 			{
 				Exec(Commands.getDevName);
@@ -240,8 +241,8 @@ namespace E725dll
 			catch
 			{
 			}
-			// The value is whatever the last read left in sRBuf. That is ".." when the port had no
-			// bytes waiting, and it is unchanged if the read threw.
+			// The value is whatever this read left in sRBuf. That is ".." when the port had no
+			// bytes waiting, and null if the read threw.
 			return sRBuf; //возвращает имя устройства, при ошибке - null
 		}
 
@@ -403,7 +404,8 @@ namespace E725dll
 				TimeSleep = 500;
 				ReadD(ref RBuf);
 				// A reply shorter than 20 bytes leaves every property at its previous value. A
-				// null reply throws here and is swallowed by the catch.
+				// null reply throws here and is swallowed by the catch; ReadD has set the port name
+				// to "null".
 				if (RBuf.Length < 20)
 					return;
 				// Reply layout: [2] flags, [3] mode, [4] speed, [5] range, [6..7] bias in tenths
@@ -469,8 +471,9 @@ namespace E725dll
 			int k = 0;
 			int c = 0;
 			// Graph values start at byte 11, with 4 big-endian bytes each. The result always has
-			// 200 entries, and any entries not filled by the reply stay 0.
-			for (int i = 11; i < RBuf.Length; i += 4)
+			// 200 entries: only whole values up to 200 are read, and any entries not filled by the
+			// reply, or all of them on an empty reply, stay 0.
+			for (int i = 11; RBuf != null && i + 4 <= RBuf.Length && c < res.Length; i += 4)
 			{
 				k = i + 4;
 				for (int j = 0; j < 4; j++)
@@ -505,8 +508,9 @@ namespace E725dll
 					ports = SerialPort.GetPortNames();
 					try
 					{
-						foreach (string dev in DevList)
+						foreach (string dev in DevList.ToArray())
 						{
+							current = dev;
 							foreach (string port in SerialPort.GetPortNames())
 							{
 								if (dev == port)
@@ -517,17 +521,17 @@ namespace E725dll
 								else
 									current = dev;
 							}
-							// current holds the last non-matching entry, or "" if the device's
-							// port is still present, and only that value is removed.
+							// current holds dev if its port is gone, or "" if it is still present;
+							// each gone device is removed and listed.
 							DevList.Remove(current);
+							if (current != "")
+								DiscnnctedDevices += current + "; ";
 						}
 					}
 					catch
 					{
 					}
-					DiscnnctedDevices += current;
-					DiscnnctedDevices += "; ";
-					DiscnnctedDevices = DiscnnctedDevices.Substring(0, DiscnnctedDevices.Length - 2) + ".";
+					DiscnnctedDevices = DiscnnctedDevices.TrimEnd(';', ' ') + ".";
 					if(DiscnnctedDevices!=".")
 					#region Device Dis Cnnct Event
 					if (DeviceDisconnected != null)
@@ -635,10 +639,11 @@ namespace E725dll
 
 				if (CurrentDevice.BytesToRead == 0)
 				{
-					// An empty buffer gives RBuf = null. Callers that index RBuf then throw.
+					// An empty buffer gives RBuf = null and, as in ReadD(), the port name "null".
 					sRBuf = "..Input Buffer is Empty";
 					RBuf = null;
 					CurrentDevice.Close();
+					CurrentDevice.PortName = "null";
 					return;
 				}
 
@@ -670,6 +675,7 @@ namespace E725dll
 					sRBuf = "..Input Buffer is Empty";
 					RBuf = null;
 					CurrentDevice.Close();
+					CurrentDevice.PortName = "null";
 					return;
 				}
 

@@ -196,9 +196,6 @@ namespace E725dll
             CurrentDevice = new System.IO.Ports.SerialPort("null", 9600);
             Ports.Clear();
 			DevList.Clear();
-			// This is cleared so a reply left over from an earlier call cannot match DEV_NAME for
-			// a port that stays silent.
-			sRBuf = null;
 			string name;
 			foreach (string port in ports)
 			{
@@ -518,8 +515,6 @@ namespace E725dll
 									current = "";
 									break;
 								}
-								else
-									current = dev;
 							}
 							// current holds dev if its port is gone, or "" if it is still present;
 							// each gone device is removed and listed.

@@ -193,8 +193,8 @@ namespace E725dll
 		{
 			isAnyDevices = false;
 			ports = SerialPort.GetPortNames();
-            CurrentDevice = new System.IO.Ports.SerialPort("null", 9600);
-            Ports.Clear();
+			CurrentDevice = new SerialPort("null", 9600);
+			Ports.Clear();
 			DevList.Clear();
 			string name;
 			foreach (string port in ports)
@@ -319,7 +319,7 @@ namespace E725dll
 			byte[] WBuf = new byte[13];
 
 			WBuf[0] = 0xAA;
-			WBuf[1] = 0x44;
+			WBuf[1] = (byte)Commands.initGraph;
 			ConvertToDevBytes(Fmax, ref WBuf, 2);
 			ConvertToDevBytes(Fmin, ref WBuf, 6);
 			ConvertToDevBytes(N, ref WBuf, 10);
@@ -346,7 +346,7 @@ namespace E725dll
 			byte[] WBuf = new byte[4];
 			byte[] tmp = null;
 			WBuf[0] = 0xAA;
-			WBuf[1] = 0x46;
+			WBuf[1] = (byte)Commands.setBias;
 
 			// Bias is sent in tenths of a volt as a big-endian short. For example, 1.5 V becomes
 			// 15, sent as 00 0F. The cast truncates toward zero and drops finer steps.
@@ -376,7 +376,7 @@ namespace E725dll
 		{
 			byte[] WBuf = new byte[3];
 			WBuf[0] = 0xAA;
-			WBuf[1] = 0x42;
+			WBuf[1] = (byte)Commands.setAvpOFF;
 			WBuf[2] = Limit;
 
 			Exec(WBuf);
@@ -391,7 +391,6 @@ namespace E725dll
 			try
 			{
 				byte[] RBuf = null;
-				short tmpBias;
 				byte[] tmp = new byte[4];
 				byte[] bias = new byte[2];
 
@@ -416,8 +415,7 @@ namespace E725dll
 				bias[0] = RBuf[7];
 				bias[1] = RBuf[6];
 
-				tmpBias = BitConverter.ToInt16(bias, 0);
-				_bias = tmpBias / 10f;
+				_bias = BitConverter.ToInt16(bias, 0) / 10f;
 
 				tmp[0] = RBuf[11];
 				tmp[1] = RBuf[10];
@@ -500,7 +498,7 @@ namespace E725dll
 				}
 				if (ports.Length > SerialPort.GetPortNames().Length)
 				{
-					string DiscnnctedDevices = "";
+					string DisconnectedDevices = "";
 					string current = "";
 					ports = SerialPort.GetPortNames();
 					try
@@ -520,17 +518,17 @@ namespace E725dll
 							// each gone device is removed and listed.
 							DevList.Remove(current);
 							if (current != "")
-								DiscnnctedDevices += current + "; ";
+								DisconnectedDevices += current + "; ";
 						}
 					}
 					catch
 					{
 					}
-					DiscnnctedDevices = DiscnnctedDevices.TrimEnd(';', ' ') + ".";
-					if(DiscnnctedDevices!=".")
-					#region Device Dis Cnnct Event
+					DisconnectedDevices = DisconnectedDevices.TrimEnd(';', ' ') + ".";
+					if(DisconnectedDevices!=".")
+					#region Device Disconnect Event
 					if (DeviceDisconnected != null)
-						DeviceDisconnected("Были отключены устройства от следующих портов: "+DiscnnctedDevices);
+						DeviceDisconnected("Были отключены устройства от следующих портов: "+DisconnectedDevices);
 					#endregion
 
 				}

@@ -37,15 +37,15 @@ namespace E725.Tests
 			Graphic g = new Graphic(new Panel());
 			g.InitGraph(new float[] { 100, 1, 200, 2, 400, 4 }, 3, 100, 400);
 			g.setNorm();
-			g.RemoveCursor(200);
-			Assert.Equal(55, g.Remove);
-			g.RemoveCursor(800);
-			Assert.Equal(g.Width, g.Remove);
+			g.MoveCursor(200);
+			Assert.Equal(55, g.CursorOffset);
+			g.MoveCursor(800);
+			Assert.Equal(g.Width, g.CursorOffset);
 			// дробные максимумы ложатся на концы осей
 			g.InitGraph(new float[] { 1, 0.5f, 2.5f, 2.7f }, 2, 1, 2);
 			g.setNorm();
 			float[] data = (float[])typeof(Graphic).GetField("Data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g);
-			Assert.Equal(new double[] { g.Width, g.Hight }, new double[] { data[2], Math.Round(data[3], 3) });
+			Assert.Equal(new double[] { g.Width, g.Height }, new double[] { data[2], Math.Round(data[3], 3) });
 		}
 
 		[Fact]

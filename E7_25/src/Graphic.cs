@@ -17,7 +17,7 @@ namespace E7_25
 		//координаты оси
 		public int PosX = 15, PosY=110;
 		//размер оси
-		public int Width=110, Hight=50;
+		public int Width=110, Height=50;
 		//масштаб графика
 		public  float Scale=2;
 		//Количество точек для отображения
@@ -29,7 +29,7 @@ namespace E7_25
 		//Флаг прорисовки
 		private bool EnableDraw;
 		//Смещение указателя
-		public float Remove;
+		public float CursorOffset;
 			
 		public Graphic(Panel WorkPanel)
 		{
@@ -61,7 +61,7 @@ namespace E7_25
 				gr.Clear(Pan.BackColor);
 				//разметка осей
 				gr.DrawLine(BlackPen, PosX, PosY, (int)(PosX + Width * Scale), PosY);//ox
-				gr.DrawLine(BlackPen, PosX, PosY, PosX, (int)(PosY - Hight * Scale));//oy
+				gr.DrawLine(BlackPen, PosX, PosY, PosX, (int)(PosY - Height * Scale));//oy
 			
 				// With NumPoint 0 this still draws a dot from whatever Data holds.
 				if (NumPoint < 2) gr.DrawEllipse(BlackPen, (int)(Data[0] * Scale) + PosX, PosY-(int)(Data[1] * Scale), 1,1);//рисование точки, если она одна 
@@ -75,7 +75,7 @@ namespace E7_25
 				}
 				//рисование указателя
 				BlackPen.DashStyle=DashStyle.Dash;
-				gr.DrawLine(BlackPen, PosX+(int)(Remove*Scale), PosY,PosX+(int)(Remove*Scale), (int)(PosY-Hight*Scale));
+				gr.DrawLine(BlackPen, PosX+(int)(CursorOffset*Scale), PosY,PosX+(int)(CursorOffset*Scale), (int)(PosY-Height*Scale));
 				BlackPen.DashStyle=DashStyle.Solid;
 			
 				//разметка графика
@@ -85,46 +85,46 @@ namespace E7_25
 				// Labels use M from 1e6 and K from 1e3; 2500000 prints as 2.5M.
 				if (Fmin >= 1e6)
 				{
-					fmin = (((float)Fmin / 1e6)).ToString()+"M";
+					fmin = ((float)Fmin / 1e6).ToString()+"M";
 				}
 				if (Fmin < 1e6 && Fmin >= 1e3)
 				{
-					fmin = (((float)Fmin / 1e3)).ToString()+"K";
+					fmin = ((float)Fmin / 1e3).ToString()+"K";
 				}
 				if (Fmin < 1e3)
 				{
-					fmin = (((float)Fmin)).ToString();
+					fmin = Fmin.ToString();
 				}
 				
 				if (Fmax >= 1e6)
 				{
-					fmax = (((float)Fmax / 1e6)).ToString()+"M";
+					fmax = ((float)Fmax / 1e6).ToString()+"M";
 				}
 				if (Fmax < 1e6 && Fmax >= 1e3)
 				{
-					fmax = (((float)Fmax / 1e3)).ToString()+"K";
+					fmax = ((float)Fmax / 1e3).ToString()+"K";
 				}
 				if (Fmax < 1e3)
 				{
-					fmax = (((float)Fmax)).ToString();
+					fmax = Fmax.ToString();
 				}
 
 				// Each label is shifted left about 3 pixels per character.
-				gr.DrawString(fmin, serifFont, fontBrush, (float)PosX-3-fmin.Length*3,(float)PosY+3); 
-				gr.DrawString(fmax, serifFont, fontBrush, (float)(int)(PosX+Width*Scale-6-fmax.Length*3), (float)PosY+3);
+				gr.DrawString(fmin, serifFont, fontBrush, PosX-3-fmin.Length*3,PosY+3); 
+				gr.DrawString(fmax, serifFont, fontBrush, (int)(PosX+Width*Scale-6-fmax.Length*3), PosY+3);
 				serifFont.Dispose();
 				fontBrush.Dispose();
 			}
 		}
 		//обработка указателя
-		public void RemoveCursor(float remove)
+		public void MoveCursor(float offset)
 		{
-			Remove = remove;
+			CursorOffset = offset;
 			// MaxX is nonzero only after setNorm, so the raw cursor position is scaled as setNorm
 			// scales X (X * Width / MaxX) to match the normalized axis; Width clamps it afterwards.
-			if (MaxX > 1) Remove = Remove * Width / MaxX;
-			if (Remove < 0) Remove = 0;
-			if (Remove >= Width) Remove = Width;
+			if (MaxX > 1) CursorOffset = CursorOffset * Width / MaxX;
+			if (CursorOffset < 0) CursorOffset = 0;
+			if (CursorOffset >= Width) CursorOffset = Width;
 			this.DrawGraph();
 		}		
 		public void setNorm()
@@ -148,7 +148,7 @@ namespace E7_25
 					// Scaling maps the largest X to Width; with Width 110 and MaxX 220, an X of
 					// 110 becomes 55 before Scale is applied in DrawGraph.
 					if (MaxX > 1) Data[2*i] = Data[2*i] * Width / MaxX;
-					if (Dmax > 1) Data[2*(i+1)-1] =  Data[2*(i+1)-1] * Hight / Dmax;
+					if (Dmax > 1) Data[2*(i+1)-1] =  Data[2*(i+1)-1] * Height / Dmax;
 				}
 			}
 		}

@@ -130,7 +130,7 @@ namespace E7_25
 				graphic.InitGraph(graphData, n, (long)fmin.Value, (long)fmax.Value);
 				graphic.setNorm();
 				cursor.Maximum = n - 1;
-				//указатель на первую точку, RemoveCursor рисует график
+				//указатель на первую точку, MoveCursor рисует график
 				if (cursor.Value > 0)
 					cursor.Value = 0;
 				else
@@ -144,7 +144,7 @@ namespace E7_25
 			if (graphData == null)
 				return;
 			int i = cursor.Value;
-			graphic.RemoveCursor(graphData[2 * i]);
+			graphic.MoveCursor(graphData[2 * i]);
 			cursorValue.Text = string.Format("F = {0:G6} Гц, {1} = {2:G5}", graphData[2 * i], graphPar, graphData[2 * i + 1]);
 		}
 

@@ -53,9 +53,8 @@ namespace E7_25
         {
             get
             {
-                Double a = Rs;
                 // Values use the current culture's format, and a negative Xs shows as "+j-86.6".
-                return a.ToString()+"+j"+Xs.ToString();
+                return Rs.ToString()+"+j"+Xs.ToString();
             }
         }
 
@@ -90,8 +89,7 @@ namespace E7_25
         {
             get
             {
-                Double a = Gp;
-                return (a.ToString()+"+j"+Bp.ToString());
+                return (Gp.ToString()+"+j"+Bp.ToString());
             }
         }
         //Модуль комплексной проводимости Y;
